@@ -38,6 +38,7 @@ namespace BBSPI
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
                     Console.WriteLine("#FT_SetBitMode()に失敗");
+                    ftdev.Close();
                     return false;
                 }
 
@@ -47,6 +48,7 @@ namespace BBSPI
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
                     Console.WriteLine("#FT_SetBaudRate()に失敗");
+                    ftdev.Close();
                     return false;
                 }
                 // A 2 ms latency timer returns the sampled bytes sooner after each write.
@@ -54,6 +56,7 @@ namespace BBSPI
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
                     Console.WriteLine("#FT_SetLatency()に失敗");
+                    ftdev.Close();
                     return false;
                 }
 

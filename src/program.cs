@@ -22,7 +22,7 @@ namespace BBSPI
             int interval = 1000;
 
 
-            if(args.Length < 2)
+            if(args.Length < 2 || args.Length % 2 != 0)
             {
                 Console.WriteLine("ToFewArgs");
                 return 1;
