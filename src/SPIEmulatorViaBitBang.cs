@@ -73,9 +73,9 @@ namespace BBSPI
                 Byte[] txDatas = txData.ToArray();
                 // Each bit takes two port writes (clock low, then high), plus two leading and two
                 // trailing framing writes. For example, 2 tx bytes give 2*8*2+4 = 36.
-                int writedataSize = (txDatas.Length * 8 * 2) + 4;
+                int writeDataSize = (txDatas.Length * 8 * 2) + 4;
 
-                Byte[] writeData = new byte[writedataSize];
+                Byte[] writeData = new byte[writeDataSize];
 
                 // All lines start high, then SS and SCK drop together to begin the frame.
                 writeData[0] = GetByteVal(1, 1, 1);
@@ -104,11 +104,11 @@ namespace BBSPI
 
                 }
                 // SCK returns high before SS is raised to end the frame.
-                writeData[writedataSize - 2] = GetByteVal(1, 1, 0);
-                writeData[writedataSize - 1] = GetByteVal(1, 1, 1);
+                writeData[writeDataSize - 2] = GetByteVal(1, 1, 0);
+                writeData[writeDataSize - 1] = GetByteVal(1, 1, 1);
 
                 // Write
-                FTDI.FT_STATUS ftStatus = ftdev.Write(writeData, writedataSize, ref txBytes);
+                FTDI.FT_STATUS ftStatus = ftdev.Write(writeData, writeDataSize, ref txBytes);
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
                     Console.WriteLine("#FT_Write()に失敗");
@@ -117,9 +117,9 @@ namespace BBSPI
 
                 // Synchronous mode returns one sample per written byte, so the read length equals
                 // the write length.
-                Byte[] readData = new byte[writedataSize];
+                Byte[] readData = new byte[writeDataSize];
                 UInt32 rxBytes = (UInt32)0;
-                ftStatus = ftdev.Read(readData, (UInt32)writedataSize, ref rxBytes);
+                ftStatus = ftdev.Read(readData, (UInt32)writeDataSize, ref rxBytes);
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
                     Console.WriteLine("#FT_Read()に失敗");
@@ -129,18 +129,18 @@ namespace BBSPI
                 Byte outdata = 0x00;
                 // Samples are read at every second position starting at offset 4, one per bit,
                 // shifted in MSB first. Each tx byte yields exactly one rx byte.
-                for(int outCounter=0, scourceCounter=4, bitCounter=0; bitCounter < txDatas.Length;bitCounter++)
+                for(int outCounter=0, readCounter=4, byteCounter=0; byteCounter < txDatas.Length;byteCounter++)
                 {
                     outdata = 0x00;
                     for(int tmpCounter=0;tmpCounter<8*2;tmpCounter+=2)
                     {
                         outdata <<= 1;
-                        if ((readData[scourceCounter + tmpCounter] & (1<<misoBit)) != 0)
+                        if ((readData[readCounter + tmpCounter] & (1<<misoBit)) != 0)
                         {
                             outdata |= 0x01;
                         }
                     }
-                    scourceCounter += 16;
+                    readCounter += 16;
                     rxData.Add(outdata);
                 }
                 return true;
