@@ -86,7 +86,7 @@ namespace BBSPI
                     for(int i=0;i<8;i++)
                     {
                         int bitVal;
-                        if ((((Byte)0x80 & currentValue) != 0))
+                        if ((0x80 & currentValue) != 0)
                         {
                             bitVal = 1;
                         }
@@ -118,7 +118,7 @@ namespace BBSPI
                 // Synchronous mode returns one sample per written byte, so the read length equals
                 // the write length.
                 Byte[] readData = new byte[writeDataSize];
-                UInt32 rxBytes = (UInt32)0;
+                UInt32 rxBytes = 0;
                 ftStatus = ftdev.Read(readData, (UInt32)writeDataSize, ref rxBytes);
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
@@ -129,7 +129,7 @@ namespace BBSPI
                 Byte outdata = 0x00;
                 // Samples are read at every second position starting at offset 4, one per bit,
                 // shifted in MSB first. Each tx byte yields exactly one rx byte.
-                for(int outCounter=0, readCounter=4, byteCounter=0; byteCounter < txDatas.Length;byteCounter++)
+                for(int readCounter=4, byteCounter=0; byteCounter < txDatas.Length;byteCounter++)
                 {
                     outdata = 0x00;
                     for(int tmpCounter=0;tmpCounter<8*2;tmpCounter+=2)
